@@ -625,10 +625,10 @@ namespace BriroLin.BITS
                 numDownloads = collJob.Count;
                 if (collJob.Count>0)
                 {
-                    // Suspended is assumed whenever at least one job exists, and any job not in
-                    // Queued clears it. The label therefore reads "Suspended" only when every job
-                    // is Queued. With zero jobs it stays false and the label falls through to
-                    // "Idle".
+                    // Suspended is assumed whenever at least one job exists, and any job not
+                    // Suspended clears it. The label therefore reads "Suspended" only when every
+                    // job is Suspended. With zero jobs it stays false and the label falls through
+                    // to "Idle".
                     isSuspended = true;
                 }
                 for (int x = 0; x < collJob.Count; x++)
@@ -658,8 +658,8 @@ namespace BriroLin.BITS
                         isTransientError = true;
                     }
                     
-                    //display "Suspended" when all jobs are queued
-                    if( isSuspended == true && collJob[x].State != Microsoft.Msdn.Samples.BITS.JobState.Queued)
+                    //display "Suspended" when all jobs are suspended
+                    if( isSuspended == true && collJob[x].State != Microsoft.Msdn.Samples.BITS.JobState.Suspended)
                     {
                         isSuspended = false;
                     }
