@@ -1076,6 +1076,9 @@ namespace BriroLin.BITS
 
         private void cmsTrayExit_Click(object sender, EventArgs e)
         {
+            // Hidden first: under Mono a tray icon still shown at exit is hidden again by its
+            // finalizer after the message loop is gone, which crashes or hangs the process.
+            this.icoTray.Visible = false;
             Application.Exit();
             this.Dispose(true);
         }

@@ -41,7 +41,10 @@ namespace BriroLin.BITS.Tests
                 job.Cancel();
             }
             server.Dispose();
-            form.Dispose();
+            if (!form.IsDisposed)
+            {
+                Click(MenuItem(tray.ContextMenuStrip.Items, "E&xit"));
+            }
             Directory.Delete(folder, true);
         }
 
@@ -157,13 +160,16 @@ namespace BriroLin.BITS.Tests
         }
 
         [Fact]
-        public void ClosingHidesToTheTrayAndShowBringsItBack()
+        public void ClosingHidesToTheTrayShowBringsItBackAndExitEnds()
         {
             form.Close();
             Assert.False(form.Visible);
             Assert.False(form.IsDisposed);
             Click(MenuItem(tray.ContextMenuStrip.Items, "&Show BITS Download Manager"));
             Assert.True(form.Visible);
+            Click(MenuItem(tray.ContextMenuStrip.Items, "E&xit"));
+            Assert.True(form.IsDisposed);
+            Assert.False(tray.Visible);
         }
 
         [Fact]
