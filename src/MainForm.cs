@@ -805,11 +805,17 @@ namespace BriroLin.BITS
             }
             catch (Microsoft.Msdn.Samples.BITS.BitsException ex)
             {
+                // The timer rests while the box is open, so an error that persists does not stack
+                // a new box every second.
+                this.tmrGridRefresh.Stop();
                 Common.DisplayMessageBox("BITS Error:\n\n" + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.tmrGridRefresh.Enabled = this.mnuDownloadsAutoRefresh.Checked;
             }
             catch (Exception ex)
             {
+                this.tmrGridRefresh.Stop();
                 Common.DisplayMessageBox("Error:\n\n" + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                this.tmrGridRefresh.Enabled = this.mnuDownloadsAutoRefresh.Checked;
             }
         }
 

@@ -217,6 +217,62 @@ namespace BriroLin.BITS.Tests
             Assert.StartsWith("BITS Error:", message);
         }
 
+        [Fact]
+        public void ARefreshThatKeepsFailingShowsOneErrorAtATime()
+        {
+            Add("slow.bin");
+            WaitFor(() => grid.Rows.Count == 1);
+            grid.Rows[0].Selected = true;
+            ToolStripItem cancel = MenuItem(form.MainMenuStrip.Items, "&Downloads", "&Cancel Download");
+            WaitFor(() => cancel.Enabled);
+            ToolStripItem autoRefresh = MenuItem(form.MainMenuStrip.Items, "&Downloads", "&Auto Refresh");
+            Click(autoRefresh);
+            // A download whose destination has become a folder can't be completed, so every
+            // refresh fails from now on.
+            string taken = Path.Combine(folder, "taken");
+            Directory.CreateDirectory(taken);
+            Job stuck = new Manager().CreateJob("stuck");
+            stuck.AddFile(server.Url + "file.bin", taken);
+            stuck.ResumeJob();
+            WaitFor(() => stuck.State == JobState.Transferred);
+            Click(autoRefresh);
+
+            // The refresh after Cancel fails; two seconds later the open error boxes are counted,
+            // and then closed, the newest first.
+            int errors = -1;
+            Stopwatch shown = null;
+            System.Windows.Forms.Timer counter = new System.Windows.Forms.Timer { Interval = 100 };
+            counter.Tick += (sender, e) =>
+            {
+                List<Form> boxes = Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && f.Text == form.Text).ToList();
+                if (boxes.Count > 0 && shown == null)
+                {
+                    shown = Stopwatch.StartNew();
+                }
+                if (shown == null || shown.Elapsed < TimeSpan.FromSeconds(2))
+                {
+                    return;
+                }
+                if (errors < 0)
+                {
+                    errors = boxes.Count;
+                    stuck.Cancel();
+                }
+                if (boxes.Count == 0)
+                {
+                    counter.Dispose();
+                }
+                else
+                {
+                    AllControls(boxes.Last()).OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                }
+            };
+            counter.Start();
+            Answer("Yes");
+            Click(cancel);
+            Assert.Equal(1, errors);
+        }
+
         /// <summary>
         /// Types the server's URL of the file, presses Add Download and saves it in the folder.
         /// </summary>
