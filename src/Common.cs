@@ -68,7 +68,7 @@ namespace BriroLin.BITS
                 }
                 catch (BitsException ex)
                 {
-                    // A job left without its file would break every refresh of the grid.
+                    // A job left without its file would stay in the queue with nothing to download.
                     if (job != null)
                     {
                         job.Cancel();

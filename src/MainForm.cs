@@ -673,10 +673,10 @@ namespace BriroLin.BITS
                     }
                     this.bitsJobs[x].Progress = (int)progress;
                     Uri uri;
-                    // Each job is assumed to have at least one file, and only the first file's
-                    // names are shown. A remote name that is not an absolute URI leaves Source
-                    // null, and that grid cell stays empty.
-                    bool success = Uri.TryCreate(collJob[x].Files()[0].RemoteName, UriKind.Absolute, out uri);
+                    // Only the first file's names are shown. A job with no file yet leaves Source
+                    // and Destination null, and a remote name that is not an absolute URI leaves
+                    // Source null; such grid cells stay empty.
+                    bool success = Uri.TryCreate(collJob[x].Files().Length > 0 ? collJob[x].Files()[0].RemoteName : null, UriKind.Absolute, out uri);
                     if (success)
                     {
                         this.bitsJobs[x].Source = uri;
@@ -685,7 +685,7 @@ namespace BriroLin.BITS
                     {
                         this.bitsJobs[x].Source = null;
                     }
-                    this.bitsJobs[x].Destination = collJob[x].Files()[0].LocalName;
+                    this.bitsJobs[x].Destination = collJob[x].Files().Length > 0 ? collJob[x].Files()[0].LocalName : null;
                     // The "added" notice only fires against the previous refresh's snapshot. On
                     // the first refresh there is none, so jobs already queued at startup are never
                     // announced.
