@@ -17,6 +17,8 @@ namespace BriroLin.BITS
         #region class variables and constructor
         //define a WM_QUERYENDSESSION constant to handle when the user logs off, or shuts down
         const int WM_QUERYENDSESSION = 0x11;
+        //WM_ENDSESSION follows it and tells whether the session really ends
+        const int WM_ENDSESSION = 0x16;
 
         private IContainer components;
         private MenuStrip mnuMain;
@@ -70,7 +72,7 @@ namespace BriroLin.BITS
         private ToolStripMenuItem cmsTrayOptions;
         private ToolStripSeparator cmsTrayBreak3;
         /// <summary>
-        /// Set once the system asks to end the session; from then on OnClosing lets the form close.
+        /// Set while the system asks to end the session; OnClosing then lets the form close.
         /// </summary>
         private bool endSessionPending;
 
@@ -597,8 +599,13 @@ namespace BriroLin.BITS
             if (m.Msg == MainForm.WM_QUERYENDSESSION)
             {
                 // Set before the message reaches base.WndProc, so the close that follows is let
-                // through. Nothing shown here clears it, so every later close goes ahead.
+                // through.
                 endSessionPending = true;
+            }
+            // The session does not end after all (wParam is 0): closing hides to the tray again.
+            if (m.Msg == MainForm.WM_ENDSESSION && m.WParam == IntPtr.Zero)
+            {
+                endSessionPending = false;
             }
             // Let window procedure handle all other events.
             base.WndProc(ref m);
