@@ -1125,12 +1125,14 @@ namespace BriroLin.BITS
         {
             AboutForm frmAbout = new AboutForm();
             frmAbout.ShowDialog();
+            frmAbout.Dispose();
         }
 
         private void mnuToolsOptions_Click(object sender, EventArgs e)
         {
             OptionsForm frmOptions = new OptionsForm();
             frmOptions.ShowDialog();
+            frmOptions.Dispose();
         }
 
         private void cmsTrayOptions_Click(object sender, EventArgs e)
