@@ -680,10 +680,11 @@ namespace BriroLin.BITS
                     }
                     this.bitsJobs[x].Progress = (int)progress;
                     Uri uri;
+                    Microsoft.Msdn.Samples.BITS.JobFile[] files = collJob[x].Files();
                     // Only the first file's names are shown. A job with no file yet leaves Source
                     // and Destination null, and a remote name that is not an absolute URI leaves
                     // Source null; such grid cells stay empty.
-                    bool success = Uri.TryCreate(collJob[x].Files().Length > 0 ? collJob[x].Files()[0].RemoteName : null, UriKind.Absolute, out uri);
+                    bool success = Uri.TryCreate(files.Length > 0 ? files[0].RemoteName : null, UriKind.Absolute, out uri);
                     if (success)
                     {
                         this.bitsJobs[x].Source = uri;
@@ -692,7 +693,7 @@ namespace BriroLin.BITS
                     {
                         this.bitsJobs[x].Source = null;
                     }
-                    this.bitsJobs[x].Destination = collJob[x].Files().Length > 0 ? collJob[x].Files()[0].LocalName : null;
+                    this.bitsJobs[x].Destination = files.Length > 0 ? files[0].LocalName : null;
                     // The "added" notice only fires against the previous refresh's snapshot. On
                     // the first refresh there is none, so jobs already queued at startup are never
                     // announced.
