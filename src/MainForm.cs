@@ -670,13 +670,13 @@ namespace BriroLin.BITS
                     {
                         isSuspended = false;
                     }
-                    decimal progress = new decimal(0);
+                    decimal progress = 0;
                     // Progress stays 0 until more than 10 bytes have arrived. It is rounded to two
                     // places and then truncated to a whole percent by the cast, so 33.33 shows as
                     // 33.
-                    if (collJob[x].Progress.BytesTransferred > new decimal(10))
+                    if (collJob[x].Progress.BytesTransferred > 10)
                     {
-                        progress = Math.Round(new decimal(100) * (collJob[x].Progress.BytesTransferred / collJob[x].Progress.BytesTotal), 2);
+                        progress = Math.Round(100 * (collJob[x].Progress.BytesTransferred / collJob[x].Progress.BytesTotal), 2);
                     }
                     this.bitsJobs[x].Progress = (int)progress;
                     Uri uri;
