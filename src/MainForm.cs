@@ -340,7 +340,7 @@ namespace BriroLin.BITS
                                                                  this.cmsDownloadsSuspendAll,
                                                                  this.cmsDownloadsResumeAll,
                                                                  this.cmsDownloadsCancelAll });
-            this.cmsGrid.Name = "cmsMain";
+            this.cmsGrid.Name = "cmsGrid";
             this.cmsGrid.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
             this.cmsGrid.Size = new System.Drawing.Size(196, 142);
             //
@@ -444,7 +444,7 @@ namespace BriroLin.BITS
                                                                 this.cmsTrayOptions,
                                                                 this.cmsTrayBreak3,
                                                                 this.cmsTrayExit});
-            this.cmsTray.Name = "cmsMain";
+            this.cmsTray.Name = "cmsTray";
             this.cmsTray.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
             this.cmsTray.Size = new System.Drawing.Size(256, 154);
             // 
