@@ -1051,7 +1051,7 @@ namespace BriroLin.BITS
         }
         #endregion
 
-        #region Form1_Events
+        #region MainForm_Events
         private void MainForm_Load(object sender, EventArgs e)
         {
             UpdateDisplay();
